@@ -615,7 +615,7 @@ internal class InProcessContentRepository : IContentRepository
         EPiServer.Core.ContentReference containerLink;
         if (options.Owner is not null)
         {
-            containerLink = _contentReferenceMapper.MapToInternalOwner(options.Owner, forceRedirect: true);
+            containerLink = _contentReferenceMapper.MapToInternalOwner(options.Owner, createAssetFolderIfMissing: true);
             if (EPiServer.Core.ContentReference.IsNullOrEmpty(containerLink))
             {
                 throw new InvalidModelException($"Content item with key '{options.Owner}' doesn't support assets.", nameof(options.Owner)) { Model = options };
@@ -743,7 +743,7 @@ internal class InProcessContentRepository : IContentRepository
                     {
                         resolvedCultures.Add(CultureInfo.InvariantCulture);
                     }
-                    else if (CultureInfoHelper.TryGetCulture(cultureName, throwOnInvalid: true, out var culture))
+                    else if (CultureInfoHelper.TryGetCulture(cultureName, out var culture))
                     {
                         resolvedCultures.Add(culture);
                     }

@@ -81,7 +81,7 @@ internal class InProcessWorkspaceItemRepository
             ContentKey.FormatAsKey(linkMap.First(y => y.ContentReference.Equals(x.ContentLink, true)).Guid),
             x.Language.Name,
             x.ContentLink.WorkID.ToString(CultureInfo.InvariantCulture)
-        ), category: x.Category)).Create(options.PageIndex, options.PageSize, totalCount));
+        ), category: x.Category)).Create<IWorkspaceItem>(options.PageIndex, options.PageSize, totalCount));
     }
 
     public async Task<IWorkspaceItem> CreateAsync(string workspace, WorkspaceItem item, CreateWorkspaceItemOptions options, CancellationToken cancellationToken = default)

@@ -14,6 +14,12 @@ using VersionStatus = EPiServer.Core.VersionStatus;
 
 namespace Dalnonix.Cms.Preview1.Content.ModelMapping
 {
+    // The public repositories share these names in an enclosing namespace, so the host's are named here.
+    using IContentRepository = EPiServer.IContentRepository;
+    using IContentTypeRepository = EPiServer.DataAbstraction.IContentTypeRepository;
+    using ContentReference = EPiServer.Core.ContentReference;
+    using Core = EPiServer.Core;
+
     internal sealed class ContentItemMapper
     {
         private readonly IContentRepository _contentRepository;

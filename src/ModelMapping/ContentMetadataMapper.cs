@@ -10,6 +10,9 @@ using ContentReference = EPiServer.Core.ContentReference;
 
 namespace Dalnonix.Cms.Preview1.Content.ModelMapping
 {
+    // The public repository shares this name in an enclosing namespace, so the host's is named here.
+    using IContentRepository = EPiServer.IContentRepository;
+
     /// <summary>
     /// Translates content metadata between the repository form and the public model, including
     /// parent resolution, permissions and per-locale status.

@@ -11,6 +11,9 @@ using ContentType = EPiServer.DataAbstraction.ContentType;
 
 namespace Dalnonix.Cms.Preview1.Content.ModelMapping;
 
+// The public repository shares this name in an enclosing namespace, so the host's is named here.
+using IContentTypeRepository = EPiServer.DataAbstraction.IContentTypeRepository;
+
 internal sealed class ContentTypeMapper
 {
     private static readonly ICollection<ContentTypeFeature> ComponentFeatures = new[]

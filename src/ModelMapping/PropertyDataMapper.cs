@@ -4,6 +4,8 @@ using EPiServer.Core;
 using EPiServer.SpecializedProperties;
 using Dalnonix.Cms.Preview1.Content.Models;
 using Dalnonix.Cms.Preview1.Content.ModelMapping.ContentProperties;
+using ContentReference = Dalnonix.Cms.Preview1.Content.Models.ContentReference;
+using IContentData = Dalnonix.Cms.Preview1.Content.Models.IContentData;
 
 namespace Dalnonix.Cms.Preview1.Content.ModelMapping;
 

@@ -6,6 +6,10 @@ using Dalnonix.Cms.Preview1.Content.Models;
 
 namespace Dalnonix.Cms.Preview1.Content.ModelMapping.ContentProperties;
 
+// The public repository shares this name in an enclosing namespace, so the host's is named here.
+using IContentTypeRepository = EPiServer.DataAbstraction.IContentTypeRepository;
+using IContentData = Dalnonix.Cms.Preview1.Content.Models.IContentData;
+
 internal class BlockConverter : PropertyConverter<PropertyBlock, BlockData, IContentData>
 {
     private readonly IContentTypeRepository _epiContentTypeRepository;

@@ -3,6 +3,7 @@ using System.Collections;
 using EPiServer.Core;
 
 using Dalnonix.Cms.Preview1.Content.Models;
+using IContentData = Dalnonix.Cms.Preview1.Content.Models.IContentData;
 
 namespace Dalnonix.Cms.Preview1.Content.ModelMapping.ContentProperties;
 

@@ -11,6 +11,9 @@ using System.Linq;
 
 namespace Dalnonix.Cms.Preview1.Content.ModelMapping.ContentProperties;
 
+// The public repository shares this name in an enclosing namespace, so the host's is named here.
+using IContentTypeRepository = EPiServer.DataAbstraction.IContentTypeRepository;
+
 /// <summary>
 /// Converts a content area item to and from the public component model, either as an inline block
 /// (content type plus properties) or as a reference to existing content, with visitor group

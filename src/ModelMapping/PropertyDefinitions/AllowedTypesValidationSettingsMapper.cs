@@ -7,6 +7,9 @@ using EPiServer.Validation;
 
 namespace Dalnonix.Cms.Preview1.Content.ModelMapping.PropertyDefinitions;
 
+// The public repository shares this name in an enclosing namespace, so the host's is named here.
+using IContentTypeRepository = EPiServer.DataAbstraction.IContentTypeRepository;
+
 internal class AllowedTypesValidationSettingsMapper
 {
     /// <summary>

@@ -39,6 +39,28 @@ namespace Dalnonix.Cms.Preview1.Content.ModelMapping.PropertyDefinitions
             return Enumerable.Empty<IPropertyValidationSettings>();
         }
 
+        /// <summary>
+        /// A property of another type is left as it is.
+        /// </summary>
+        public override void MapToPublic(ContentTypeProperty property, IEnumerable<IPropertyValidationSettings> validationSettings)
+        {
+            if (property is TWritable cast)
+            {
+                MapToPublic(cast, validationSettings);
+            }
+        }
+
+        /// <summary>
+        /// A property of another type is left as it is.
+        /// </summary>
+        public override void MapToPublic(ContentTypeProperty property, IEnumerable<ValidationAttribute> serverModelAttributes)
+        {
+            if (property is TWritable cast)
+            {
+                MapToPublic(cast, serverModelAttributes);
+            }
+        }
+
         protected abstract IEnumerable<IPropertyValidationSettings> MapToInternal(TReadOnly property);
 
         /// <summary>
