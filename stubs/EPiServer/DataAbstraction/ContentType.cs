@@ -19,7 +19,7 @@ public class ContentType
     public string? SavedBy { get; internal set; }
     public Version? Version { get; internal set; }
     /// <summary>The class the type is defined by in code, if any.</summary>
-    public Type? ModelType { get; internal set; }
+    public Type? ModelType { get; set; }
     public AccessControlList? ACL { get; internal set; }
     public List<PropertyDefinition> PropertyDefinitions { get; private set; } = [];
     public IEnumerable<string> SupportedMediaExtensions { get; set; } = [];

@@ -14,7 +14,10 @@ public interface IPropertyDefinitionTypeRepository
     IEnumerable<PropertyDefinitionType> List();
 }
 
-/// <summary>The host's property classes, plus one block property type for each block content type.</summary>
+/// <summary>
+/// The host's property classes, plus one block property type for each block content type. The page type
+/// class is kept only for old properties, so it is hidden.
+/// </summary>
 internal sealed class PropertyDefinitionTypeRepository : IPropertyDefinitionTypeRepository
 {
     private static readonly Type[] Classes =
@@ -26,6 +29,8 @@ internal sealed class PropertyDefinitionTypeRepository : IPropertyDefinitionType
         typeof(PropertyDropDownList), typeof(PropertyCheckBoxList), typeof(PropertyStringList), typeof(PropertyIntegerList),
         typeof(PropertyDoubleList), typeof(PropertyDateList), typeof(PropertyContentReferenceList),
     ];
+
+    private static readonly Type[] HiddenClasses = [typeof(PropertyPageType)];
 
     private readonly List<PropertyDefinitionType> _types;
     private readonly Dictionary<int, BlockPropertyDefinitionType> _blockTypes = [];
@@ -39,6 +44,7 @@ internal sealed class PropertyDefinitionTypeRepository : IPropertyDefinitionType
             ID = index + 1,
             Name = type.Name["Property".Length..],
             DisplayName = type.Name["Property".Length..],
+            Hidden = HiddenClasses.Contains(type),
             DataType = ((PropertyData)Activator.CreateInstance(type)!).Type,
             DefinitionType = type,
         }).ToList();

@@ -1,5 +1,6 @@
 // Stands in for the EPiServer host: settings containers of property definitions, stored in memory.
 using System.Diagnostics.CodeAnalysis;
+using System.Text.Json;
 
 namespace EPiServer.Core.PropertySettings;
 
@@ -32,10 +33,15 @@ public class PropertySettingsContainer(Guid id)
 
     public void RemoveSettings(PropertySettingsWrapper wrapper) => Settings.Remove(Key(wrapper.PropertySettings.GetType()));
 
+    /// <summary>A copy whose settings are copied through their stored (JSON) form, as a data store keeps them.</summary>
     internal PropertySettingsContainer Copy()
     {
         var copy = new PropertySettingsContainer(Id);
-        foreach (var wrapper in Settings.Values) copy.AddSettings(new PropertySettingsWrapper { PropertySettings = wrapper.PropertySettings });
+        foreach (var settings in Settings.Values.Select(w => w.PropertySettings))
+        {
+            var type = settings.GetType();
+            copy.AddSettings(new PropertySettingsWrapper { PropertySettings = (IPropertySettings)JsonSerializer.Deserialize(JsonSerializer.Serialize(settings, type), type)! });
+        }
         return copy;
     }
 
@@ -49,7 +55,7 @@ public interface IPropertySettingsRepository
     void Save(PropertySettingsContainer container);
 }
 
-/// <summary>Stores copies, so a container changes only when it is saved.</summary>
+/// <summary>Stores copies, so a container and its settings change only when it is saved.</summary>
 internal sealed class PropertySettingsRepository : IPropertySettingsRepository
 {
     private readonly Dictionary<Guid, PropertySettingsContainer> _containers = [];
