@@ -44,7 +44,10 @@ public static class EPiServerStandInServiceCollectionExtensions
         var access = new ContentAccessEvaluator(principal);
         var store = new ContentStore(contentTypes, baseResolver, blocks, access, principal);
         var assetFolderType = HostSeed.Seed(contentTypes, tabs, store);
-        IDatabaseExecutor database = new DatabaseExecutor();
+        var availability = new ContentTypeAvailabilityService(contentTypes);
+        var validationSettings = new PropertyValidationSettingsRepository(contentTypes, baseResolver);
+        var propertySettings = new PropertySettingsRepository();
+        IDatabaseExecutor database = new DatabaseExecutor(contentTypes, availability, validationSettings, propertySettings);
         ServiceAccessor<IDatabaseExecutor> databaseAccessor = () => database;
 
         services.AddSingleton<IPrincipalAccessor>(principal);
@@ -55,11 +58,10 @@ public static class EPiServerStandInServiceCollectionExtensions
         services.AddSingleton<IPropertyDefinitionRepository>(new PropertyDefinitionRepository(contentTypes));
         services.AddSingleton<ITabDefinitionRepository>(tabs);
         services.AddSingleton(new GroupDefinitionRepository());
-        var availability = new ContentTypeAvailabilityService(contentTypes);
         services.AddSingleton(availability);
         services.AddSingleton<IAvailableSettingsRepository>(availability);
-        services.AddSingleton<IPropertyValidationSettingsRepository>(new PropertyValidationSettingsRepository(contentTypes, baseResolver));
-        services.AddSingleton<IPropertySettingsRepository>(new PropertySettingsRepository());
+        services.AddSingleton<IPropertyValidationSettingsRepository>(validationSettings);
+        services.AddSingleton<IPropertySettingsRepository>(propertySettings);
         services.AddSingleton<ILanguageBranchRepository>(new LanguageBranchRepository());
 
         services.AddSingleton<IContentRepository>(store);

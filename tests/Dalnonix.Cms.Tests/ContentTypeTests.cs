@@ -187,8 +187,11 @@ public class ContentTypeTests
 		Assert.Equal(given, Json(await types.UpdateAsync(update, new())));
 		Assert.Equal(given, Json((await types.GetAsync("article"))!));
 
-		update.Properties["area"] = new ContentListProperty { Items = { RestrictedTypes = ["missing"] } };
-		var error = await Assert.ThrowsAsync<InvalidModelException>(() => types.UpdateAsync(update, new()));
+		var invalid = new ContentType("article", Page) { Properties = { ["area"] = new ContentListProperty { Items = { RestrictedTypes = ["missing"] } } } };
+		var error = await Assert.ThrowsAsync<InvalidModelException>(() => types.UpdateAsync(invalid, new()));
 		Assert.Equal(["Properties[area].Items.RestrictedTypes"], error.Errors.Keys);
+		Assert.Equal(given, Json((await types.GetAsync("article"))!));
+		await Assert.ThrowsAsync<InvalidModelException>(() => types.CreateAsync(new ContentType("other", Page) { Properties = invalid.Properties }, new()));
+		Assert.False(await types.ExistsAsync("other"));
 	}
 }

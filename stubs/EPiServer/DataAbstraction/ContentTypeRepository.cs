@@ -27,7 +27,7 @@ public interface IPropertyDefinitionRepository
 /// Content types by ID. A save assigns ID, GUID (when none is given), stamps and version, and IDs for new
 /// property definitions; it stores a copy, so a loaded type changes only through another save.
 /// </summary>
-public class ContentTypeRepository : IContentTypeRepository, ICachedRepository
+public class ContentTypeRepository : IContentTypeRepository, ICachedRepository, ITransactionalStore
 {
     private readonly Dictionary<int, ContentType> _types = [];
     private readonly PrincipalAccessor _principal;
@@ -103,6 +103,19 @@ public class ContentTypeRepository : IContentTypeRepository, ICachedRepository
         if (_types.Values.Any(t => t.ID != contentType.ID && t.PropertyDefinitions.Any(d => d.Type is BlockPropertyDefinitionType b && b.BlockType.ID == contentType.ID)))
             throw new DataAbstractionException($"Unable to delete '{contentType.Name}'. It is in use on other content types.");
         _types.Remove(contentType.ID);
+    }
+
+    /// <summary>Copies the types, as a definition save changes a stored type in place.</summary>
+    Action ITransactionalStore.Snapshot()
+    {
+        var types = _types.Values.Select(t => t.CreateWritableClone()).ToList();
+        var (lastID, lastDefinitionID) = (_lastID, _lastDefinitionID);
+        return () =>
+        {
+            _types.Clear();
+            foreach (var type in types) _types[type.ID] = type;
+            (_lastID, _lastDefinitionID) = (lastID, lastDefinitionID);
+        };
     }
 
     /// <summary>Nothing is cached apart from the store itself.</summary>

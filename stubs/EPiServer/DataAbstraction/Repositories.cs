@@ -2,6 +2,7 @@
 using System.Globalization;
 using System.Security.Principal;
 using EPiServer.Core;
+using EPiServer.Data;
 using EPiServer.Security;
 using EPiServer.SpecializedProperties;
 
@@ -124,7 +125,7 @@ public interface IAvailableSettingsRepository
 /// Availability settings by content type name. Without a setting, or with All, every type the user may
 /// create is available.
 /// </summary>
-public class ContentTypeAvailabilityService : IAvailableSettingsRepository
+public class ContentTypeAvailabilityService : IAvailableSettingsRepository, ITransactionalStore
 {
     private readonly Dictionary<string, AvailableSetting> _settings = new(StringComparer.OrdinalIgnoreCase);
     private readonly ContentTypeRepository _contentTypes;
@@ -134,6 +135,8 @@ public class ContentTypeAvailabilityService : IAvailableSettingsRepository
     public AvailableSetting? GetSetting(string contentTypeName) => _settings.GetValueOrDefault(contentTypeName)?.Copy();
 
     public void RegisterSetting(ContentType contentType, AvailableSetting setting) => _settings[contentType.Name] = setting.Copy();
+
+    Action ITransactionalStore.Snapshot() => DatabaseExecutor.Snapshot(_settings);
 
     public IEnumerable<ContentType> ListAvailable(string contentTypeName, IPrincipal user)
     {

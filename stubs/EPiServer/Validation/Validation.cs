@@ -1,6 +1,7 @@
 // Stands in for the EPiServer host: content validation and the validation settings of property definitions, in memory.
 using System.Text.RegularExpressions;
 using EPiServer.Core;
+using EPiServer.Data;
 using EPiServer.DataAbstraction;
 using EPiServer.DataAbstraction.RuntimeModel;
 using EPiServer.DataAccess;
@@ -50,7 +51,7 @@ public interface IPropertyValidationSettingsRepository
 /// content type base.
 /// </summary>
 internal sealed class PropertyValidationSettingsRepository(ContentTypeRepository contentTypes, IContentTypeBaseResolver baseResolver)
-    : IPropertyValidationSettingsRepository
+    : IPropertyValidationSettingsRepository, ITransactionalStore
 {
     private readonly Dictionary<int, List<IPropertyValidationSettings>> _settings = [];
 
@@ -69,6 +70,8 @@ internal sealed class PropertyValidationSettingsRepository(ContentTypeRepository
         _settings.TryGetValue(propertyDefinition.ID, out var list) ? list.ToList() : [];
 
     public void Clear(PropertyDefinition propertyDefinition) => _settings.Remove(propertyDefinition.ID);
+
+    public Action Snapshot() => DatabaseExecutor.Snapshot(_settings);
 
     private void Verify(string key, IEnumerable<string> names)
     {

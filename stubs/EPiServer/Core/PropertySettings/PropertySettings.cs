@@ -1,6 +1,7 @@
 // Stands in for the EPiServer host: settings containers of property definitions, stored in memory.
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json;
+using EPiServer.Data;
 
 namespace EPiServer.Core.PropertySettings;
 
@@ -56,7 +57,7 @@ public interface IPropertySettingsRepository
 }
 
 /// <summary>Stores copies, so a container and its settings change only when it is saved.</summary>
-internal sealed class PropertySettingsRepository : IPropertySettingsRepository
+internal sealed class PropertySettingsRepository : IPropertySettingsRepository, ITransactionalStore
 {
     private readonly Dictionary<Guid, PropertySettingsContainer> _containers = [];
 
@@ -67,4 +68,6 @@ internal sealed class PropertySettingsRepository : IPropertySettingsRepository
     }
 
     public void Save(PropertySettingsContainer container) => _containers[container.Id] = container.Copy();
+
+    public Action Snapshot() => DatabaseExecutor.Snapshot(_containers);
 }
