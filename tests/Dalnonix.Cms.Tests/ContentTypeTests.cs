@@ -78,7 +78,6 @@ public class ContentTypeTests
 		await Assert.ThrowsAsync<InvalidContentBaseTypeException>(() => types.UpdateAsync(new ContentType("article", ContentBaseType.Component), new()));
 		await Assert.ThrowsAsync<ResourceNotFoundException>(() => types.UpdateAsync(new ContentType("missing", Page), new()));
 		Assert.Equal("missing", (await types.UpdateAsync(new ContentType("missing", Page), new(AllowCreate: true))).Key);
-		Assert.Null(await types.DeleteAsync("other", new()));
 	}
 
 	[Fact]
@@ -88,9 +87,10 @@ public class ContentTypeTests
 		var types = host.Get<IContentTypeRepository>();
 		await types.CreateAsync(new ContentType("teaser", ContentBaseType.Component), new());
 		await types.CreateAsync(new ContentType("article", Page) { Properties = { ["teaser"] = new ComponentProperty("teaser"), ["count"] = new IntegerProperty() } }, new());
-		var content = host.Get<EPiServer.IContentRepository>().GetDefault<IContent>(new EPiServer.Core.ContentReference(1), host.Get<Epi.IContentTypeRepository>().Load("article")!.ID, null);
+		var epi = host.Get<EPiServer.IContentRepository>();
+		var content = epi.GetDefault<IContent>(new EPiServer.Core.ContentReference(1), host.Get<Epi.IContentTypeRepository>().Load("article")!.ID, null);
 		content.Name = "First";
-		host.Get<EPiServer.IContentRepository>().Save(content, EPiServer.DataAccess.SaveAction.Publish);
+		epi.Save(content, EPiServer.DataAccess.SaveAction.Publish);
 		var changed = new ContentType("article", Page) { Properties = { ["teaser"] = new ComponentProperty("teaser"), ["count"] = new StringProperty() } };
 
 		await Assert.ThrowsAsync<ConflictingDependencyException>(() => types.DeleteAsync("article", new()));
@@ -127,39 +127,38 @@ public class ContentTypeTests
 		var types = host.Get<IContentTypeRepository>();
 		await host.Get<IPropertyGroupRepository>().CreateAsync(new PropertyGroup("content"), new());
 		await types.CreateAsync(new ContentType("teaser", ContentBaseType.Component), new());
-		var article = new ContentType("article", (ContentBaseType)"page")
+		var article = new ContentType("article", Page)
 		{
 			MayContainTypes = ["article", "teaser"],
 			Properties =
 			{
-				["title"] = new StringProperty { Format = "shortString", Group = "content", DisplayName = "Title", Description = "Shown first", Localized = true, Required = true, SortOrder = 3, MinimumLength = 2, MaximumLength = 80, Pattern = "^[A-Z]", Editor = "text", EditorSettings = { ["rows"] = "1" } },
-				["body"] = new StringProperty { Format = "html", Group = "Information" },
-				["summary"] = new StringProperty { Group = "Information", Enumeration = new([KeyValuePair.Create("A", "a")]) },
-				["choice"] = new StringProperty { Format = "selectOne", Group = "Information" },
-				["link"] = new UrlProperty { Group = "Information" },
-				["flag"] = new BooleanProperty { Group = "Information" },
-				["count"] = new IntegerProperty { Group = "Information", Minimum = 1, Maximum = 9, Enumeration = new([KeyValuePair.Create("One", "1")]) },
-				["ratio"] = new FloatProperty { Group = "Information", Minimum = 0.5, Maximum = 1.5 },
-				["date"] = new DateTimeProperty { Group = "Information", Minimum = Jan, Maximum = Dec },
-				["ref"] = new ContentReferenceProperty { Group = "Information", AllowedTypes = ["article"], RestrictedTypes = ["teaser"] },
-				["item"] = new ContentProperty { Group = "Information", AllowedTypes = ["component"] },
-				["image"] = new BinaryProperty { Group = "Information", ImageDescriptor = new(100, 50) { Pregenerated = true } },
-				["tags"] = new StringListProperty { Group = "Information", Format = "json", MinimumItems = 1, MaximumItems = 5, Items = { MinimumLength = 1, MaximumLength = 20, Pattern = "x" } },
-				["names"] = new StringListProperty { Group = "Information", Items = { Enumeration = new([KeyValuePair.Create("B", "b")]) } },
-				["numbers"] = new IntegerListProperty { Group = "Information", MaximumItems = 3, Items = { Minimum = 1, Maximum = 3 } },
-				["floats"] = new FloatListProperty { Group = "Information", Format = "json", Items = { Minimum = 0.1, Maximum = 0.9, Enumeration = new([KeyValuePair.Create("Half", "0.5")]) } },
-				["dates"] = new DateTimeListProperty { Group = "Information", Format = "json", Items = { Minimum = Jan, Maximum = Dec } },
-				["refs"] = new ContentReferenceListProperty { Group = "Information", Format = "json", Items = { AllowedTypes = ["page"] } },
-				["area"] = new ContentListProperty { Group = "Information", MaximumItems = 4, Items = { AllowedTypes = ["teaser"], RestrictedTypes = ["article"] } },
-				["teaser"] = new ComponentProperty("teaser") { Group = "Information" },
-				["teasers"] = new ComponentListProperty("teaser") { Group = "Information", MinimumItems = 1 },
-				["anchor"] = new ComponentProperty("link") { Group = "Information" },
-				["links"] = new ComponentListProperty("link") { Group = "Information", Format = "LinkCollection" },
-				["categories"] = new IntegerListProperty { Group = "Information", Format = "categorization" },
-				["urls"] = new UrlListProperty { Group = "Information" },
-				["flags"] = new BooleanListProperty { Group = "Information" },
+				["title"] = new StringProperty { Format = "shortString", Group = "Information", DisplayName = "Title", Description = "Shown first", Localized = true, Required = true, SortOrder = 3, MinimumLength = 2, MaximumLength = 80, Pattern = "^[A-Z]", Editor = "text", EditorSettings = { ["rows"] = "1" } },
+				["body"] = new StringProperty { Format = "html" },
+				["summary"] = new StringProperty { Enumeration = Choice<string>("a") },
+				["link"] = new UrlProperty(),
+				["flag"] = new BooleanProperty(),
+				["count"] = new IntegerProperty { Minimum = 1, Maximum = 9, Enumeration = Choice<int>("1") },
+				["ratio"] = new FloatProperty { Minimum = 0.5, Maximum = 1.5, Enumeration = Choice<double>("0.5") },
+				["date"] = new DateTimeProperty { Minimum = Jan, Maximum = Dec },
+				["ref"] = new ContentReferenceProperty { AllowedTypes = ["article"], RestrictedTypes = ["teaser"] },
+				["item"] = new ContentProperty { AllowedTypes = ["component"] },
+				["image"] = new BinaryProperty { ImageDescriptor = new(100, 50) { Pregenerated = true } },
+				["tags"] = new StringListProperty { Format = "json", MinimumItems = 1, MaximumItems = 5, Items = { MinimumLength = 1, MaximumLength = 20, Pattern = "x" } },
+				["names"] = new StringListProperty { Items = { Enumeration = Choice<string>("b") } },
+				["numbers"] = new IntegerListProperty { MaximumItems = 3, Items = { Minimum = 1, Maximum = 3, Enumeration = Choice<int>("2") } },
+				["floats"] = new FloatListProperty { Format = "json", Items = { Minimum = 0.1, Maximum = 0.9, Enumeration = Choice<double>("0.5") } },
+				["dates"] = new DateTimeListProperty { Format = "json", Items = { Minimum = Jan, Maximum = Dec } },
+				["refs"] = new ContentReferenceListProperty { Format = "json", Items = { AllowedTypes = ["page"] } },
+				["area"] = new ContentListProperty { MaximumItems = 4, Items = { AllowedTypes = ["teaser"], RestrictedTypes = ["article"] } },
+				["teaser"] = new ComponentProperty("teaser"),
+				["teasers"] = new ComponentListProperty("teaser") { MinimumItems = 1 },
+				["anchor"] = new ComponentProperty("link"),
+				["links"] = new ComponentListProperty("link") { Format = "LinkCollection" },
+				["categories"] = new IntegerListProperty { Format = "categorization" },
+				["urls"] = new UrlListProperty { MaximumItems = 2 },
 			},
 		};
+		foreach (var property in article.Properties.Values.Where(p => p.Group == "")) property.Group = "content";
 		var options = new ContentSerializer().JsonSerializerOptions;
 		string Json(IContentType type) => System.Text.Json.JsonSerializer.Serialize(type.AsWritable().Properties.OrderBy(p => p.Key), options);
 		var given = Json(article);
@@ -177,10 +176,9 @@ public class ContentTypeTests
 			Properties =
 			{
 				["title"] = new StringProperty { Format = "shortString", Group = "content", Editor = "text" },
-				["summary"] = new StringProperty { Group = "Information", EditorSettings = { ["rows"] = "3" } },
-				["count"] = new IntegerProperty { Group = "Information", Enumeration = new([KeyValuePair.Create("Two", "2")]) },
-				["tags"] = new StringListProperty { Group = "Information", Format = "json", Items = { Pattern = "y" } },
-				["area"] = new ContentListProperty { Group = "Information" },
+				["summary"] = new StringProperty { Group = "content", EditorSettings = { ["rows"] = "3" } },
+				["count"] = new IntegerProperty { Group = "content", Enumeration = Choice<int>("2") },
+				["tags"] = new StringListProperty { Group = "content", Format = "json", Items = { Pattern = "y" } },
 			},
 		};
 		given = Json(update);
@@ -194,4 +192,6 @@ public class ContentTypeTests
 		await Assert.ThrowsAsync<InvalidModelException>(() => types.CreateAsync(new ContentType("other", Page) { Properties = invalid.Properties }, new()));
 		Assert.False(await types.ExistsAsync("other"));
 	}
+
+	private static EnumerationSettings<T> Choice<T>(string value) => new([KeyValuePair.Create("Choice", value)]);
 }

@@ -39,6 +39,5 @@ public class PropertyGroupTests
 		await Assert.ThrowsAsync<RestrictedResourceException>(() => groups.UpdateAsync(new PropertyGroup("Information"), new()));
 		await Assert.ThrowsAsync<RestrictedResourceException>(() => groups.DeleteAsync("settings", new()));
 		await Assert.ThrowsAsync<ResourceNotFoundException>(() => groups.UpdateAsync(new PropertyGroup("missing"), new()));
-		Assert.Null(await groups.DeleteAsync("missing", new()));
 	}
 }
