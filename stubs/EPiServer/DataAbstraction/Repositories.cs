@@ -2,6 +2,7 @@
 using System.Globalization;
 using System.Security.Principal;
 using EPiServer.Core;
+using EPiServer.Data;
 using EPiServer.Security;
 using EPiServer.SpecializedProperties;
 
@@ -14,7 +15,10 @@ public interface IPropertyDefinitionTypeRepository
     IEnumerable<PropertyDefinitionType> List();
 }
 
-/// <summary>The host's property classes, plus one block property type for each block content type.</summary>
+/// <summary>
+/// The host's property classes, plus one block property type for each block content type. The page type
+/// class is kept only for old properties, so it is hidden.
+/// </summary>
 internal sealed class PropertyDefinitionTypeRepository : IPropertyDefinitionTypeRepository
 {
     private static readonly Type[] Classes =
@@ -26,6 +30,8 @@ internal sealed class PropertyDefinitionTypeRepository : IPropertyDefinitionType
         typeof(PropertyDropDownList), typeof(PropertyCheckBoxList), typeof(PropertyStringList), typeof(PropertyIntegerList),
         typeof(PropertyDoubleList), typeof(PropertyDateList), typeof(PropertyContentReferenceList),
     ];
+
+    private static readonly Type[] HiddenClasses = [typeof(PropertyPageType)];
 
     private readonly List<PropertyDefinitionType> _types;
     private readonly Dictionary<int, BlockPropertyDefinitionType> _blockTypes = [];
@@ -39,6 +45,7 @@ internal sealed class PropertyDefinitionTypeRepository : IPropertyDefinitionType
             ID = index + 1,
             Name = type.Name["Property".Length..],
             DisplayName = type.Name["Property".Length..],
+            Hidden = HiddenClasses.Contains(type),
             DataType = ((PropertyData)Activator.CreateInstance(type)!).Type,
             DefinitionType = type,
         }).ToList();
@@ -118,7 +125,7 @@ public interface IAvailableSettingsRepository
 /// Availability settings by content type name. Without a setting, or with All, every type the user may
 /// create is available.
 /// </summary>
-public class ContentTypeAvailabilityService : IAvailableSettingsRepository
+public class ContentTypeAvailabilityService : IAvailableSettingsRepository, ITransactionalStore
 {
     private readonly Dictionary<string, AvailableSetting> _settings = new(StringComparer.OrdinalIgnoreCase);
     private readonly ContentTypeRepository _contentTypes;
@@ -128,6 +135,8 @@ public class ContentTypeAvailabilityService : IAvailableSettingsRepository
     public AvailableSetting? GetSetting(string contentTypeName) => _settings.GetValueOrDefault(contentTypeName)?.Copy();
 
     public void RegisterSetting(ContentType contentType, AvailableSetting setting) => _settings[contentType.Name] = setting.Copy();
+
+    Action ITransactionalStore.Snapshot() => DatabaseExecutor.Snapshot(_settings);
 
     public IEnumerable<ContentType> ListAvailable(string contentTypeName, IPrincipal user)
     {
