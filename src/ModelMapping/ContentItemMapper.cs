@@ -295,8 +295,7 @@ namespace Dalnonix.Cms.Preview1.Content.ModelMapping
         public static VersionStatus MapToInternal(Content.Models.VersionStatus publicStatus)
         {
             // The mapping uses the lower-cased enum name, so the match does not depend on name
-            // casing. Any other status, including PreviouslyPublished whose name is
-            // "previouslypublished" rather than "previous", maps to the value -1.
+            // casing. Any other status maps to the value -1.
             return publicStatus.ToString().ToLowerInvariant() switch
             {
                 "draft" => VersionStatus.CheckedOut,
@@ -305,7 +304,7 @@ namespace Dalnonix.Cms.Preview1.Content.ModelMapping
                 "scheduled" => VersionStatus.DelayedPublish,
                 "rejected" => VersionStatus.Rejected,
                 "inreview" => VersionStatus.AwaitingApproval,
-                "previous" => VersionStatus.PreviouslyPublished,
+                "previouslypublished" => VersionStatus.PreviouslyPublished,
                 _ => (VersionStatus)(-1) // Return unavailable status
             };
         }
