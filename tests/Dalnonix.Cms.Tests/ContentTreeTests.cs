@@ -44,7 +44,7 @@ public class ContentTreeTests
 	{
 		using var host = new Host();
 		var repo = await Tree(host);
-		await repo.CreateVersionAsync(new ContentItem(await host.Get<IContentTypeRepository>().GetAsync("article") ?? throw new(), A, "sv") { DisplayName = "A sv" }, new());
+		await repo.CreateVersionAsync(new ContentItem((await host.Get<IContentTypeRepository>().GetAsync("article"))!, A, "sv") { DisplayName = "A sv" }, new());
 		Grant(host, B, new("Everyone", AccessLevel.Read | AccessLevel.Edit), new("ann", AccessLevel.Administer, SecurityEntityType.User), new("Guests", AccessLevel.NoAccess));
 		await repo.UpdateMetadataAsync(new ContentMetadata(A, "") { Container = B }, new());
 
