@@ -5,35 +5,65 @@ using EPiServer.Security;
 
 namespace EPiServer.DataAbstraction;
 
-/// <summary>A named set of content versions worked on together.</summary>
-public class Project(string alias)
+/// <summary>Instances the repository hands out are read-only; their setters throw until cloned.</summary>
+public abstract class ProjectData
 {
+    private bool _readOnly;
+
+    internal T ReadOnlyCopy<T>() where T : ProjectData
+    {
+        var copy = (T)MemberwiseClone();
+        copy._readOnly = true;
+        return copy;
+    }
+
+    private protected T WritableClone<T>() where T : ProjectData
+    {
+        var copy = (T)MemberwiseClone();
+        copy._readOnly = false;
+        return copy;
+    }
+
+    private protected T Set<T>(T value) =>
+        _readOnly ? throw new NotSupportedException("The instance is read-only; change a writable clone.") : value;
+}
+
+/// <summary>A named set of content versions worked on together.</summary>
+public class Project(string alias) : ProjectData
+{
+    private string? _name, _source;
+
     public int ID { get; internal set; }
     public string Alias { get; } = alias;
-    public string? Name { get; set; }
-    public string? Source { get; set; }
+    public string? Name { get => _name; set => _name = Set(value); }
+    public string? Source { get => _source; set => _source = Set(value); }
     public DateTime Created { get; internal set; }
     public string? CreatedBy { get; internal set; }
     public DateTime Saved { get; internal set; }
 
-    public Project CreateWritableClone() => (Project)MemberwiseClone();
+    public Project CreateWritableClone() => WritableClone<Project>();
 }
 
 /// <summary>One content version in a project.</summary>
-public class ProjectItem
+public class ProjectItem : ProjectData
 {
-    public int ID { get; internal set; }
-    public int ProjectID { get; set; }
-    public ContentReference ContentLink { get; set; } = ContentReference.EmptyReference;
-    public CultureInfo Language { get; set; } = CultureInfo.InvariantCulture;
-    public string? Category { get; set; }
+    private int _projectID;
+    private ContentReference _contentLink = ContentReference.EmptyReference;
+    private CultureInfo _language = CultureInfo.InvariantCulture;
+    private string? _category;
 
-    public ProjectItem CreateWritableClone() => (ProjectItem)MemberwiseClone();
+    public int ID { get; internal set; }
+    public int ProjectID { get => _projectID; set => _projectID = Set(value); }
+    public ContentReference ContentLink { get => _contentLink; set => _contentLink = Set(value); }
+    public CultureInfo Language { get => _language; set => _language = Set(value); }
+    public string? Category { get => _category; set => _category = Set(value); }
+
+    public ProjectItem CreateWritableClone() => WritableClone<ProjectItem>();
 }
 
 /// <summary>
-/// Projects by ID, also found by alias (ignoring case); items by ID. Saves store copies and assign IDs
-/// and stamps.
+/// Projects by ID, also found by alias (ignoring case); items by ID. Saves store read-only copies and
+/// assign IDs and stamps.
 /// </summary>
 public class ProjectRepository
 {
@@ -68,7 +98,7 @@ public class ProjectRepository
             project.CreatedBy = _principal.UserName;
         }
         project.Saved = now;
-        _projects[project.ID] = project.CreateWritableClone();
+        _projects[project.ID] = project.ReadOnlyCopy<Project>();
     }
 
     /// <summary>Deletes the project with the alias and its items.</summary>
@@ -101,7 +131,7 @@ public class ProjectRepository
         foreach (var item in items)
         {
             if (item.ID == 0) item.ID = ++_lastItemID;
-            _items[item.ID] = item.CreateWritableClone();
+            _items[item.ID] = item.ReadOnlyCopy<ProjectItem>();
         }
     }
 
