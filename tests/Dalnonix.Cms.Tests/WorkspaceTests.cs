@@ -56,6 +56,56 @@ public class WorkspaceTests
 		Assert.Equal(1, (await items.ListAsync("spring", new())).TotalItemCount);
 	}
 
+	[Fact]
+	public async Task Updates_are_checked_against_the_stored_workspace()
+	{
+		using var host = new Host();
+		var workspaces = host.Get<IWorkspaceRepository>();
+		var stored = await workspaces.CreateAsync(new Workspace("spring"), new());
+
+		await Assert.ThrowsAsync<ConflictingResourceException>(() => workspaces.CreateAsync(new Workspace("Spring"), new()));
+		var stale = new Workspace("spring") { DisplayName = "Stale", LastModified = stored.LastModified.AddMinutes(-1) };
+		await Assert.ThrowsAsync<OutdatedResourceException>(() => workspaces.UpdateAsync(stale, new() { AllowCreate = true }));
+		Assert.Equal("", (await workspaces.GetAsync("spring", new()))!.DisplayName);
+
+		await Assert.ThrowsAsync<ResourceNotFoundException>(() => workspaces.UpdateAsync(new Workspace("summer"), new()));
+		var expected = new Workspace("summer") { LastModified = stored.LastModified };
+		await Assert.ThrowsAsync<ResourceNotFoundException>(() => workspaces.UpdateAsync(expected, new() { AllowCreate = true }));
+		Assert.Null(await workspaces.GetAsync("summer", new()));
+
+		var created = await workspaces.UpdateAsync(new Workspace("summer") { DisplayName = "Summer" }, new() { AllowCreate = true });
+		Assert.Equal("Summer", (await workspaces.GetAsync(created.Key, new()))!.DisplayName);
+	}
+
+	[Fact]
+	public async Task An_item_belongs_to_one_workspace_and_names_a_version()
+	{
+		using var host = new Host();
+		var (first, second) = await TwoVersions(host);
+		var workspaces = host.Get<IWorkspaceRepository>();
+		await workspaces.CreateAsync(new Workspace("spring"), new());
+		await workspaces.CreateAsync(new Workspace("autumn"), new());
+		var items = host.Get<IWorkspaceItemRepository>();
+
+		await items.CreateAsync("spring", new WorkspaceItem(first, null), new());
+		await Assert.ThrowsAsync<ConflictingResourceException>(() => items.CreateAsync("autumn", new WorkspaceItem(first, null), new()));
+		await Assert.ThrowsAsync<ConflictingResourceException>(() => items.UpdateAsync("autumn", new WorkspaceItem(first, "x"), new() { AllowCreate = true }));
+		Assert.Null(await items.GetAsync("autumn", first, new()));
+		Assert.Null(await items.DeleteAsync("autumn", first, new()));
+		Assert.NotNull(await items.GetAsync("spring", first, new()));
+
+		await Assert.ThrowsAsync<ResourceNotFoundException>(() => items.UpdateAsync("autumn", new WorkspaceItem(second, "x"), new()));
+		var added = await items.UpdateAsync("autumn", new WorkspaceItem(second, "x"), new() { AllowCreate = true });
+		Assert.Equal((second, "x"), (added.Reference, added.Category));
+		await items.DeleteAsync("autumn", second, new());
+		Assert.Equal("sv", (await items.CreateAsync("autumn", new WorkspaceItem(second with { Locale = null }, null), new())).Reference.Locale);
+
+		var unversioned = new WorkspaceItem(first with { Version = null }, null);
+		await Assert.ThrowsAsync<InvalidModelException>(() => items.CreateAsync("spring", unversioned, new()));
+		await Assert.ThrowsAsync<InvalidModelException>(() => items.UpdateAsync("spring", unversioned, new()));
+		await Assert.ThrowsAsync<InvalidModelException>(() => items.DeleteAsync("spring", unversioned.Reference, new()));
+	}
+
 	private static async Task<(ContentReference, ContentReference)> TwoVersions(Host host)
 	{
 		var type = await host.Get<IContentTypeRepository>().CreateAsync(new ContentType("article", (ContentBaseType)"page")
@@ -64,7 +114,7 @@ public class WorkspaceTests
 		}, new());
 		var contents = host.Get<IContentRepository>();
 		var item = await contents.CreateAsync(new ContentItem(type, Guid.NewGuid().ToString("N"), "en") { DisplayName = "Hello", Container = "112694c940494b168560f88ea3264e85" }, new());
-		var version = await contents.CreateVersionAsync(new ContentItem(type, item.Key, "en") { DisplayName = "Hello again" }, new());
-		return (new(item.Key, "en", item.Version), new(version.Key, "en", version.Version));
+		var version = await contents.CreateVersionAsync(new ContentItem(type, item.Key, "sv") { DisplayName = "Hej" }, new());
+		return (new(item.Key, "en", item.Version), new(version.Key, "sv", version.Version));
 	}
 }
