@@ -48,7 +48,7 @@ namespace Dalnonix.Cms.Preview1.Content.Models
             Locale = locale;
         }
 
-        /// <summary>The key of the item; empty to have one generated on create.</summary>
+        /// <summary>The key of the item.</summary>
         public string Key { get; }
 
         /// <summary>The key of the content type.</summary>
