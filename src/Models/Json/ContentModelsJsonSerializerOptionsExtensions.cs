@@ -74,10 +74,18 @@ namespace Dalnonix.Cms.Preview1.Content.Models.Json
             {
                 if (value is JsonElement element && properties.TryGetValue(name, out var property))
                 {
-                    values[name] = element.Deserialize(ModelTypeResolver.Resolve(property), options);
+                    values[name] = element.Deserialize(ReadOnlyType(property), options);
                 }
             }
         }
+
+        /// <summary>
+        /// A content type the resolver finds is read-only, so its values read as the read-only
+        /// forms (interfaces, read-only lists) that content items are written with.
+        /// </summary>
+        private static Type ReadOnlyType(IContentTypeProperty property) => property is IListProperty list
+            ? typeof(IReadOnlyList<>).MakeGenericType(ModelTypeResolver.Resolve(list.Items.Type, isReadOnly: true))
+            : ModelTypeResolver.Resolve(property.Type, isReadOnly: true);
 
         private sealed class TextConverter<T>(Func<string, T> create) : JsonConverter<T>
         {
