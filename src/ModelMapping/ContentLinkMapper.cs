@@ -90,8 +90,8 @@ namespace Dalnonix.Cms.Preview1.Content.ModelMapping
             var result = new UrlBuilder(permanentLink);
             foreach (var key in publicUrl.QueryCollection.AllKeys)
             {
-                //Loc parameter needs to be renamed back to it's internal format
-                if ("loc".Equals(key, StringComparison.OrdinalIgnoreCase))
+                //Locale parameter needs to be renamed back to it's internal format
+                if ("locale".Equals(key, StringComparison.OrdinalIgnoreCase))
                 {
                     result.QueryCollection[RoutingConstants.LanguageQueryParameter] = publicUrl.QueryCollection[key];
                 }
