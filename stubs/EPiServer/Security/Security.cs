@@ -57,12 +57,12 @@ public interface IContentAccessEvaluator
 /// <summary>The current user.</summary>
 public interface IPrincipalAccessor
 {
-    IPrincipal Principal { get; set; }
+    IPrincipal Principal { get; }
 }
 
 internal sealed class PrincipalAccessor : IPrincipalAccessor
 {
-    public IPrincipal Principal { get; set; } = new GenericPrincipal(new GenericIdentity(""), null);
+    public IPrincipal Principal { get; } = new GenericPrincipal(new GenericIdentity(""), null);
 
     internal string UserName => Principal.Identity?.Name ?? "";
 }
