@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using Dalnonix.Cms.Preview1.Content.Models.PropertyDefinitions;
 
 namespace Dalnonix.Cms.Preview1.Content.Models
@@ -30,6 +31,7 @@ namespace Dalnonix.Cms.Preview1.Content.Models
     /// <inheritdoc cref="IContentType"/>
     public sealed class ContentType(string key, ContentBaseType baseType) : IContentType
     {
+        [Required, StringLength(255)]
         public string Key { get; } = key;
 
         public ContentBaseType BaseType { get; } = baseType;

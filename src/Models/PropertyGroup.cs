@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace Dalnonix.Cms.Preview1.Content.Models
 {
     /// <summary>
@@ -17,6 +19,7 @@ namespace Dalnonix.Cms.Preview1.Content.Models
     /// <inheritdoc cref="IPropertyGroup"/>
     public sealed class PropertyGroup(string key) : IPropertyGroup
     {
+        [Required, StringLength(100)]
         public string Key { get; } = key;
 
         public string DisplayName { get; set; } = string.Empty;

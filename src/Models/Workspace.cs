@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace Dalnonix.Cms.Preview1.Content.Models
 {
     /// <summary>
@@ -16,6 +18,7 @@ namespace Dalnonix.Cms.Preview1.Content.Models
     /// <inheritdoc cref="IWorkspace"/>
     public sealed class Workspace(string key) : IWorkspace
     {
+        [Required, StringLength(255)]
         public string Key { get; } = key;
 
         public string DisplayName { get; set; } = string.Empty;

@@ -1,5 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using Dalnonix.Cms.Preview1;
+using Dalnonix.Cms.Preview1.Content;
+using Dalnonix.Cms.Preview1.Content.Models;
 
 namespace Dalnonix.Cms.Tests;
 
@@ -50,5 +52,28 @@ public class ModelValidatorTests
 		Assert.Equal("The Name field is required.", exception.Message);
 		Assert.Equal(["The Name field is required."], exception.Errors["Name"]);
 		ModelValidator.Validate(new Person { Name = "Ann" });
+	}
+
+	[Fact]
+	public async Task Empty_and_overlong_keys_are_refused_before_anything_is_stored()
+	{
+		using var host = new Host();
+		var groups = host.Get<IPropertyGroupRepository>();
+		var types = host.Get<IContentTypeRepository>();
+		var workspaces = host.Get<IWorkspaceRepository>();
+		async Task<string> Counts() =>
+			$"{(await groups.ListAsync(new())).Count()} {(await types.ListAsync()).Count()} {(await workspaces.ListAsync(new())).Count()}";
+		var before = await Counts();
+
+		async Task Refused(Func<Task> create) =>
+			Assert.Equal(["Key"], (await Assert.ThrowsAsync<InvalidModelException>(create)).Errors.Keys);
+		await Refused(() => groups.CreateAsync(new PropertyGroup(""), new()));
+		await Refused(() => groups.CreateAsync(new PropertyGroup(new string('k', 101)), new()));
+		await Refused(() => types.CreateAsync(new ContentType("", (ContentBaseType)"page"), new()));
+		await Refused(() => types.CreateAsync(new ContentType(new string('k', 256), (ContentBaseType)"page"), new()));
+		await Refused(() => workspaces.CreateAsync(new Workspace(""), new()));
+		await Refused(() => workspaces.CreateAsync(new Workspace(new string('k', 256)), new()));
+
+		Assert.Equal(before, await Counts());
 	}
 }
