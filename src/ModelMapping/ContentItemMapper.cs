@@ -238,8 +238,8 @@ namespace Dalnonix.Cms.Preview1.Content.ModelMapping
                 throw exception;
             }
 
-            // Clear any properties not present
-            if (!patch || !publicContent.Properties.Any())
+            // Clear any properties not present, unless this is a patch
+            if (!patch)
             {
                 foreach (var property in internalContent.Property
                     .Where(c => !c.IsMetaData && !publicContent.Properties.ContainsKey(c.Name)))

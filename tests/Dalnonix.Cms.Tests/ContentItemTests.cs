@@ -56,6 +56,8 @@ public class ContentItemTests : IDisposable
 	{
 		var key = NewKey();
 		var draft = await _items.CreateAsync(Page(key), new());
+		var renamed = await _items.UpdateVersionAsync(new ContentItem(_page, key, "en") { Version = draft.Version, DisplayName = "renamed", Status = VersionStatus.Draft }, new());
+		Assert.Equal(("renamed", "title en", 3), (renamed.DisplayName, renamed.Properties["Title"], renamed.Properties["Count"]));
 		var next = await _items.CreateVersionAsync(new ContentItem(_page, key, "en") { DisplayName = "next", Properties = { ["Title"] = "t2", ["Count"] = 4, ["Flag"] = false } }, new());
 		var published = await _items.UpdateVersionStatusAsync(new ContentReference(key, "en", next.Version), VersionStatus.Published, new());
 
