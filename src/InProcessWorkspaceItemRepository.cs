@@ -147,7 +147,7 @@ internal class InProcessWorkspaceItemRepository
 
         var items = _epiRepository.GetItems([epiReference]);
         // With AllowCreate, a missing item is created in this workspace using the reference
-        // locale.
+        // locale, or the content's own locale when none is given, as on create.
         if ((items == null || !items.Any()) && !options.AllowCreate)
         {
             throw new ResourceNotFoundException($"No workspace item for the {ToErrorString(item.Reference)} could be found.");
@@ -158,7 +158,7 @@ internal class InProcessWorkspaceItemRepository
         {
             ProjectID = project.ID,
             ContentLink = epiReference,
-            Language = new CultureInfo(item.Reference.Locale)
+            Language = new CultureInfo(string.IsNullOrEmpty(item.Reference.Locale) ? _epiLoader.GetContent(item.Reference, false, false, false, false, true)!.Locale() : item.Reference.Locale)
         };
 
         // Existing items from another workspace are not moved; only their category could change,

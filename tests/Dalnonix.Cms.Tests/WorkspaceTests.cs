@@ -99,6 +99,8 @@ public class WorkspaceTests
 		Assert.Equal((second, "x"), (added.Reference, added.Category));
 		await items.DeleteAsync("autumn", second, new());
 		Assert.Equal("sv", (await items.CreateAsync("autumn", new WorkspaceItem(second with { Locale = null }, null), new())).Reference.Locale);
+		await items.DeleteAsync("autumn", second, new());
+		Assert.Equal("sv", (await items.UpdateAsync("autumn", new WorkspaceItem(second with { Locale = null }, "y"), new() { AllowCreate = true })).Reference.Locale);
 
 		var unversioned = new WorkspaceItem(first with { Version = null }, null);
 		await Assert.ThrowsAsync<InvalidModelException>(() => items.CreateAsync("spring", unversioned, new()));
