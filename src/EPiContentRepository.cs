@@ -272,7 +272,7 @@ internal class EPiContentRepository
             {
                 try
                 {
-                    _ = richBodyProperties.Select(p => p.XhtmlString.Fragments).ToList();
+                    _ = p.XhtmlString.Fragments.ToList();
                 }
                 catch (EPiServer.Core.InvalidPropertyValueException)
                 {
