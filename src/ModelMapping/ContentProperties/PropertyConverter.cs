@@ -43,8 +43,8 @@ internal abstract class PropertyConverter<TPropertyData, TInternalType, TPublicT
     void IPropertyConverter.ToInternal(object publicValue, PropertyData property, PropertyMappingContext mappingContext)
     {
         // The public value is type-checked before conversion so a wrong type gives a model error
-        // tied to the key.
-        SetInternalValue((TPropertyData)property, ToInternal(CastAndValidate(mappingContext, publicValue), mappingContext));
+        // tied to the key; null passes as unset, since every public type here takes null.
+        SetInternalValue((TPropertyData)property, ToInternal(publicValue is null ? default! : CastAndValidate(mappingContext, publicValue), mappingContext));
     }
 
     object IPropertyConverter.ToPublic(object internalValue, PropertyMappingContext mappingContext)
