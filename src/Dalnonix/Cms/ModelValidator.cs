@@ -40,7 +40,7 @@ internal sealed class ModelValidator
 		results = new List<ValidationResult>();
 		// The visited set is shared by the whole walk so cycles and shared references are
 		// validated once and cannot recurse forever.
-		return TryValidateRecursive(model, results, new HashSet<object>(), serviceProvider);
+		return TryValidateRecursive(model, results, new HashSet<object>(ReferenceEqualityComparer.Instance), serviceProvider);
 	}
 
 	/// <summary>
