@@ -200,7 +200,7 @@ internal class ContentAreaItemConverter : PropertyConverter<PropertyContentAreaI
                 DisplayOption = displayOptions,
                 SegmentationGroup = contentAreaItem.ContentGroup ?? string.Empty,
                 Segments = contentAreaItem.AllowedRoles is null ? EmptySegments : contentAreaItem.AllowedRoles.Select(r => MapVisitorGroupToPublic(r)).ToList(),
-                Reference = _contentReferenceConverter.MapContentReferenceToPublic(contentAreaItem.ContentLink, contentAreaItem.ContentGuid)
+                Reference = _contentReferenceConverter.MapContentReferenceToPublic(contentAreaItem.ContentLink, contentAreaItem.ContentGuid == Guid.Empty ? null : contentAreaItem.ContentGuid)
             };
         }
         var contentType = _contentTypeMapper.MapToPublic(_epiContentTypeRepository.Load(contentAreaItem.InlineBlock.ContentTypeID));
