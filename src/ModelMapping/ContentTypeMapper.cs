@@ -260,7 +260,7 @@ internal sealed class ContentTypeMapper
                 // Pages can contain Pages, so allow a reference always to catch the current type.
                 if (StringComparer.OrdinalIgnoreCase.Equals(mapKey, publicType.Key))
                 {
-                    availableSetting.AllowedContentTypeNames.Add(mapKey);
+                    availableSetting.AllowedContentTypeNames.Add(MapKeyToInternal(mapKey));
                     continue;
                 }
 
