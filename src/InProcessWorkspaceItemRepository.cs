@@ -139,7 +139,8 @@ internal class InProcessWorkspaceItemRepository
         ThrowIfInvalidReference(item.Reference, item);
         var project = _epiRepository.Get(workspace) ?? throw new ResourceNotFoundException($"No workspace with the given key '{workspace}' could be found.");
 
-        var epiReference = _referenceMapper.MapToInternal(item.Reference);
+        var content = _epiLoader.GetContent(item.Reference, false, false, false, false, true);
+        var epiReference = content?.ContentLink ?? EPiContentReference.EmptyReference;
         if (epiReference == EPiContentReference.EmptyReference)
         {
             throw new ResourceNotFoundException(NotExists(item.Reference));
@@ -158,7 +159,7 @@ internal class InProcessWorkspaceItemRepository
         {
             ProjectID = project.ID,
             ContentLink = epiReference,
-            Language = new CultureInfo(string.IsNullOrEmpty(item.Reference.Locale) ? _epiLoader.GetContent(item.Reference, false, false, false, false, true)!.Locale() : item.Reference.Locale)
+            Language = new CultureInfo(string.IsNullOrEmpty(item.Reference.Locale) ? content!.Locale() : item.Reference.Locale)
         };
 
         // Existing items from another workspace are not moved; only their category could change,
