@@ -45,7 +45,7 @@ internal sealed class ContentTypeDependencySorter
                 if (lastRemaining == dependencies.Count)
                 {
                     ThrowDependencyException(ResolveMissingTypes(namedTypes, dependencies),
-                                             ResolveCirularTypes(dependencies));
+                                             ResolveCircularTypes(dependencies));
                 }
 
                 i = 0;
@@ -130,7 +130,7 @@ internal sealed class ContentTypeDependencySorter
         }
     }
 
-    private static IEnumerable<ContentTypeDependency> ResolveCirularTypes(IEnumerable<ContentTypeDependency> unresolvedTypes)
+    private static IEnumerable<ContentTypeDependency> ResolveCircularTypes(IEnumerable<ContentTypeDependency> unresolvedTypes)
     {
         var unresolvedNames = unresolvedTypes.Select(x => x.Key).ToHashSet(StringComparer.OrdinalIgnoreCase);
         foreach (var t in unresolvedTypes)
