@@ -12,19 +12,19 @@ namespace Dalnonix.Cms.Preview1.Content;
 /// </summary>
 internal class InProcessContentTypeResolver : IContentTypeResolver
 {
-    private readonly IContentTypeRepository _contentTypeRespoitory;
+    private readonly IContentTypeRepository _contentTypeRepository;
     private readonly IContentRepository _contentRepository;
 
     public InProcessContentTypeResolver(IContentTypeRepository contentTypeRepository, IContentRepository contentRepository)
     {
-        _contentTypeRespoitory = contentTypeRepository;
+        _contentTypeRepository = contentTypeRepository;
         _contentRepository = contentRepository;
     }
 
     public async Task<IContentType?> ResolveAsync(string? key, ContentTypeResolveOptions options, CancellationToken cancellationToken = default)
     {
         if (!string.IsNullOrEmpty(key))
-            return await _contentTypeRespoitory.GetAsync(key, cancellationToken);
+            return await _contentTypeRepository.GetAsync(key, cancellationToken);
 
         return null;
     }
