@@ -82,10 +82,10 @@ internal sealed class ContentTypeMapper
         // round-trip.
         if (publicKey.StartsWith(DuplicatePrefix, StringComparison.OrdinalIgnoreCase))
         {
-            var preFix = publicKey[DuplicatePrefix.Length..];
-            if (SystemComponentTypes.PublicComponents.ContainsKey(preFix))
+            var internalKey = publicKey[DuplicatePrefix.Length..];
+            if (SystemComponentTypes.PublicComponents.ContainsKey(internalKey))
             {
-                return preFix;
+                return internalKey;
             }
         }
 
